@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace DSTARAP
+{
+    /// <summary>
+    /// Holds recently heard callsigns with their times. Entries leave only through Clear or
+    /// TimeOutCheck.
+    /// </summary>
+    public class TransceiverCallsignManagement
+    {
+        private List<TransceiverCallsign> callsignlist = new List<TransceiverCallsign>();
+
+        /// <summary>
+        /// Only 8-byte callsigns are stored, and duplicates are not rejected.
+        /// </summary>
+        public bool Add(byte[] argcallsign)
+        {
+            if (argcallsign.Length != 8)
+            {
+                return false;
+            }
+
+            TransceiverCallsign info = new TransceiverCallsign(argcallsign);
+            callsignlist.Add(info);
+
+            return true;
+        }
+
+        public void Clear()
+        {
+            callsignlist.Clear();
+        }
+
+        public bool Check(byte[] argcallsign)
+        {
+            for (uint cnt = 0; cnt < callsignlist.Count; cnt++)
+            {
+                if (callsignlist[(int)cnt].GetCallSign().SequenceEqual(argcallsign))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        public void TimeOutCheck()
+        {
+            long nowtime = DateTime.Now.Ticks;
+            uint cnt = 0;
+
+            while (cnt < callsignlist.Count)
+            {
+                // 60,000,000 × 10 = 600,000,000 ticks of 100 ns, so entries expire after 60
+                // seconds.
+                if (nowtime - callsignlist[(int)cnt].GetTime() >= 60000000 * 10)
+                {
+                    callsignlist.RemoveAt((int)cnt);
+                }
+                else
+                {
+                    // Advance only when nothing was removed, because RemoveAt shifts the next
+                    // entry into this index.
+                    cnt++;
+                }
+            }
+        }
+    }
+}
