@@ -5,6 +5,31 @@ using System.Linq;
 namespace DSTARAP
 {
     /// <summary>
+    /// One registered callsign of 8 bytes and the time it was added.
+    /// </summary>
+    public class TransceiverCallsign
+    {
+        private byte[] callsign = new byte[8];
+        private long time;
+
+        public TransceiverCallsign(byte[] argcallsign)
+        {
+            Array.Copy(argcallsign, 0, callsign, 0, 8);
+            time = DateTime.Now.Ticks;
+        }
+
+        public byte[] GetCallSign()
+        {
+            return callsign;
+        }
+
+        public long GetTime()
+        {
+            return time;
+        }
+    }
+
+    /// <summary>
     /// Holds recently heard callsigns with their times. Entries leave only through Clear or
     /// TimeOutCheck.
     /// </summary>
