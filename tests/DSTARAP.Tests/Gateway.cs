@@ -37,6 +37,8 @@ namespace DSTARAP.Tests
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
             Form = new MainForm();
+            // The window's handle, as a shown window has: the workers' setters Invoke onto it.
+            Assert.NotEqual(IntPtr.Zero, Form.Handle);
             closer.Tick += (s, e) =>
             {
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
@@ -82,7 +84,7 @@ namespace DSTARAP.Tests
         /// <summary>
         /// Starts the stand-in and the gateway's workers, then syncs the radio link.
         /// </summary>
-        public void Start()
+        public void Start(bool sync = true)
         {
             Server = new ManagementServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "table.txt"));
             Server.Start();
@@ -98,7 +100,10 @@ namespace DSTARAP.Tests
             Form.GetFrameFromNetworkManagement().Run();
             Form.GetServerInquiryManagement().Run();
             Assert.True(Until(() => Get(Form.GetDSTARNetwork(), "SocketGWSend") != null));
-            Radio(0xff, 0xff, 0xff);
+            if (sync)
+            {
+                Radio(0xff, 0xff, 0xff);
+            }
         }
 
         /// <summary>
@@ -169,6 +174,53 @@ namespace DSTARAP.Tests
             for (int i = 0; i < count; i++)
             {
                 Radio(Voice(i, i == count - 1));
+            }
+        }
+
+        /// <summary>
+        /// A DSVT header of 56 bytes from a remote gateway, stream ID (random1, random2).
+        /// </summary>
+        public static byte[] NetHeader(byte random1, byte random2, string ur, string my, byte flag1 = 0)
+        {
+            byte[] frame = NetFrame(56, random1, random2, 0x80);
+            frame[4] = 0x10;
+            frame[15] = flag1;
+            Bytes("JQ1ZYC GJQ1ZYC A").CopyTo(frame, 18);
+            Bytes(ur).CopyTo(frame, 34);
+            Bytes(my).CopyTo(frame, 42);
+            return frame;
+        }
+
+        /// <summary>
+        /// A DSVT voice frame of 27 bytes; the last one is flagged 0x40.
+        /// </summary>
+        public static byte[] NetVoice(byte random1, byte random2, int number, bool last = false)
+        {
+            return NetFrame(27, random1, random2, (byte)(number | (last ? 0x40 : 0)));
+        }
+
+        static byte[] NetFrame(int length, byte random1, byte random2, byte byte14)
+        {
+            byte[] frame = new byte[length];
+            Encoding.ASCII.GetBytes("DSVT").CopyTo(frame, 0);
+            frame[4] = 0x20;
+            frame[8] = 0x20;
+            frame[9] = 1;
+            frame[10] = 1;
+            frame[12] = random1;
+            frame[13] = random2;
+            frame[14] = byte14;
+            return frame;
+        }
+
+        /// <summary>
+        /// Sends frames from a remote gateway to the program's UDP 40000.
+        /// </summary>
+        public static void Send(UdpClient remote, params byte[][] frames)
+        {
+            foreach (byte[] frame in frames)
+            {
+                remote.Send(frame, frame.Length, "127.0.0.1", 40000);
             }
         }
 
