@@ -311,6 +311,7 @@ namespace DSTARAP.Tests
             remotes.ForEach(remote => remote.Close());
             closer.Stop();
             Form.Dispose();
+            Directory.Delete(folder, true);
         }
     }
 }
