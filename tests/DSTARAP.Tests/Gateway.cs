@@ -166,14 +166,14 @@ namespace DSTARAP.Tests
         }
 
         /// <summary>
-        /// A call from the radio: header, then voice frames 0 to count-1, the last flagged.
+        /// A call from the radio: header, then voice frames 0 to 4, the last flagged.
         /// </summary>
-        public void RadioCall(string ur, string my, int count = 5)
+        public void RadioCall(string ur, string my)
         {
             Radio(Header(ur, my));
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < 5; i++)
             {
-                Radio(Voice(i, i == count - 1));
+                Radio(Voice(i, i == 4));
             }
         }
 
