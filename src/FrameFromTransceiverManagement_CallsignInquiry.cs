@@ -73,6 +73,9 @@ namespace DSTARAP
 
                     // エラーデータ送信(ロック解除)
                     mainform.GetFrameFromNetworkManagement().SetReturnErrorLock(false);
+
+                    // 終了
+                    return;
                 }
 
                 // ゲートウェイ接続確認要求解除

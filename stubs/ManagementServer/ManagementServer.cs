@@ -25,16 +25,21 @@ namespace ManagementServerStandIn
         private TcpListener tcp;
 
         /// <summary>
-        /// Reads the table: "gateway,CALLSIGN" lines and "route,CALLSIGN,ZONE,AREA,ADDRESS" lines.
+        /// Reads the table: "gateway,CALLSIGN" lines, with a third field "registered" for a gateway
+        /// registered beforehand, and "route,CALLSIGN,ZONE,AREA,ADDRESS" lines.
         /// </summary>
         public ManagementServer(string argtablepath)
         {
             foreach (string line in File.ReadAllLines(argtablepath))
             {
                 string[] fields = line.Split(',');
-                if (fields[0] == "gateway" && fields.Length == 2)
+                if (fields[0] == "gateway" && (fields.Length == 2 || (fields.Length == 3 && fields[2] == "registered")))
                 {
                     gateways.Add(Pad(fields[1]).Substring(0, 7));
+                    if (fields.Length == 3)
+                    {
+                        registered.Add(Pad(fields[1]).Substring(0, 7));
+                    }
                 }
                 else if (fields[0] == "route" && fields.Length == 5)
                 {

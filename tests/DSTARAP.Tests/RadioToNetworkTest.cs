@@ -144,6 +144,43 @@ namespace DSTARAP.Tests
         }
 
         [Fact]
+        public void TypeTwoGatewayRegisteredBeforehandReachesTheUrsGateway()
+        {
+            using (Gateway gateway = new Gateway())
+            {
+                gateway.Apply("127.0.0.1", "JQ1ZYD A", 2);
+                gateway.Start();
+                UdpClient remote = gateway.Remote("127.0.0.2");
+                gateway.RadioCall("JA1ABC", "JA3XYZ");
+
+                List<byte[]> frames = gateway.Receive(remote, Ended);
+                Assert.Equal("JA1ABC  ", Gateway.Text(frames.First(frame => frame.Length == 56), 34));
+                Assert.Equal(new byte[] { 0, 1, 2, 3, 0x44 }, frames.Where(frame => frame.Length == 27).Select(frame => frame[14]));
+                Assert.False(gateway.Form.GetGWRegistNeed());
+            }
+        }
+
+        [Fact]
+        public void UnprintableCallsignIsAnsweredWithOneErrorAndNoInquiry()
+        {
+            using (Gateway gateway = new Gateway())
+            {
+                gateway.Apply("127.0.0.1", "JQ1ZYC A");
+                gateway.Start();
+                UdpClient remote = gateway.Remote("127.0.0.2");
+                gateway.RadioCall("JA1A\u0001C", "JA3XYZ");
+
+                AssertErrorToRadio(gateway, "JA3XYZ");
+                gateway.Until(() => false, 200);
+                long first = gateway.Form.GetFrameFromNetworkManagement().GetLastRecv();
+                gateway.Until(() => false, 1500);
+                Assert.Equal(first, gateway.Form.GetFrameFromNetworkManagement().GetLastRecv());
+                Assert.Empty((System.Collections.ICollection)Gateway.Get(gateway.Form.GetServerInquiryManagement(), "inquirylist"));
+                Assert.Equal(0, remote.Available);
+            }
+        }
+
+        [Fact]
         public void TypeOneGatewayThatTheServerRefusesEndsInTheErrorPath()
         {
             using (Gateway gateway = new Gateway())
