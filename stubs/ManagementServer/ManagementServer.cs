@@ -35,10 +35,11 @@ namespace ManagementServerStandIn
                 string[] fields = line.Split(',');
                 if (fields[0] == "gateway" && (fields.Length == 2 || (fields.Length == 3 && fields[2] == "registered")))
                 {
-                    gateways.Add(Pad(fields[1]).Substring(0, 7));
+                    string gateway = Pad(fields[1]).Substring(0, 7);
+                    gateways.Add(gateway);
                     if (fields.Length == 3)
                     {
-                        registered.Add(Pad(fields[1]).Substring(0, 7));
+                        registered.Add(gateway);
                     }
                 }
                 else if (fields[0] == "route" && fields.Length == 5)
