@@ -141,11 +141,12 @@ namespace DSTARAP
                 // Setting lastfailed below makes the next miss count one second later.
                 if (nowtime - laststatusrecv > 10000000 && nowtime - lastpacketrecv > 10000000 && nowtime - lastfailed > 10000000)
                 {
-                    // Three misses drop back to resync. connectionfailed is cleared only by a
-                    // valid frame, so after a resync the first silent second fails again.
+                    // Three misses drop back to resync. The count starts again from zero, so
+                    // the next connect polls the radio three times before it gives up.
                     if (connectionfailed >= 3)
                     {
                         connecting = false;
+                        connectionfailed = 0;
                         return false;
                     }
                     // The status request is skipped while the radio reports send mode, but the

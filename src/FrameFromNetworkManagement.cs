@@ -63,6 +63,11 @@ namespace DSTARAP
         byte[] tmpdata;
         Queue<byte[]> dataqueue = new Queue<byte[]>();
         /// <summary>
+        /// Guards dataqueue, the slots, number and sequence, which the network, the transceiver and
+        /// the relay loop all reach from their own threads.
+        /// </summary>
+        object lock_dataqueue = new object();
+        /// <summary>
         /// Two-byte keys (bytes 12 and 13 of a header) already answered as busy; cleared only by
         /// FormatSendStatus, so each key is answered once per accepted call.
         /// </summary>
@@ -181,45 +186,51 @@ namespace DSTARAP
 
                             //キューのデータをデータにいれたら、さっきの送ることを決定した時点でのヘッダとしても受信したことにする作業をする
 
-                            number = 0;
-                            sequence = 0;
+                            // The slots, the ring index and the sequence are shared with
+                            // RecvAck, so priming holds lock_dataqueue until the first frame is
+                            // out.
+                            lock (lock_dataqueue)
+                            {
+                                number = 0;
+                                sequence = 0;
 
-                            int n1;
+                                int n1;
 
-                            // Moves at most 10 queued frames into their slots before the first
-                            // send; later frames are moved one per acknowledgement in RecvAck.
-                            if (dataqueue.Count() >= 10)
-                            {
-                                n1 = 10;
-                            }
-                            else
-                            {
-                                n1 = dataqueue.Count;
-                            }
+                                // Moves at most 10 queued frames into their slots before the first
+                                // send; later frames are moved one per acknowledgement in RecvAck.
+                                if (dataqueue.Count() >= 10)
+                                {
+                                    n1 = 10;
+                                }
+                                else
+                                {
+                                    n1 = dataqueue.Count;
+                                }
 
-                            for (int i1 = 0; i1 < n1; i1++)
-                            {
-                                tmpdata = dataqueue.Dequeue();
-                                data[tmpdata[14] & 31].WriteFrame(tmpdata);
-                            }
+                                for (int i1 = 0; i1 < n1; i1++)
+                                {
+                                    tmpdata = dataqueue.Dequeue();
+                                    data[tmpdata[14] & 31].WriteFrame(tmpdata);
+                                }
 
-                            // Slot 0 is always the first data frame. If nothing has arrived for
-                            // it, a padding frame is sent, and the empty-run counter starts at 1.
-                            if (data[number].GetUnread() == false)
-                            {
-                                data[number].SetEmpty(17);
-                                emptysend = 1;
-                            }
-                            else
-                            {
-                                emptysend = 0;
-                            }
-                            data[number].SetSequence(0);
-                            SendToTransceiver(data[number].GetBuffer());
-                            if (data[number].GetIsLast() == true)
-                            {
-                                //ラスト送ったら
-                                EndSendStatus();
+                                // Slot 0 is always the first data frame. If nothing has arrived for
+                                // it, a padding frame is sent, and the empty-run counter starts at 1.
+                                if (data[number].GetUnread() == false)
+                                {
+                                    data[number].SetEmpty(17);
+                                    emptysend = 1;
+                                }
+                                else
+                                {
+                                    emptysend = 0;
+                                }
+                                data[number].SetSequence(0);
+                                SendToTransceiver(data[number].GetBuffer());
+                                if (data[number].GetIsLast() == true)
+                                {
+                                    //ラスト送ったら
+                                    EndSendStatus();
+                                }
                             }
 
                             // From here on RecvAck drives every send. This loop only watches for
@@ -273,35 +284,63 @@ namespace DSTARAP
         /// </summary>
         public void RecvAck(int argint)
         {
-            if (sendactive == false)
+            lock (lock_dataqueue)
             {
-                return;
-            }
-
-            // Moves one queued frame per acknowledgement so the ring refills at the pace the
-            // transceiver consumes it.
-            if (dataqueue.Count() >= 1)
-            {
-                try
-                {
-                    tmpdata = dataqueue.Dequeue();
-                    data[tmpdata[14] & 31].WriteFrame(tmpdata);
-                }
-                catch (Exception)
+                if (sendactive == false)
                 {
                     return;
                 }
-            }
 
-            // The terminating frame is already marked; one more valid acknowledgement sends a
-            // final last-flagged frame and ends the call.
-            if (lastsend == true)
-            {
-                if ((argint >= 0) && (argint <= 255))
+                // Moves one queued frame per acknowledgement so the ring refills at the pace the
+                // transceiver consumes it.
+                if (dataqueue.Count() >= 1)
                 {
-                    // The next sequence follows the acknowledged one, for example 255 + 1 wraps to
-                    // 0.
-                    sequence = argint + 1;
+                    try
+                    {
+                        tmpdata = dataqueue.Dequeue();
+                        data[tmpdata[14] & 31].WriteFrame(tmpdata);
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                }
+
+                // The terminating frame is already marked; one more valid acknowledgement sends a
+                // final last-flagged frame and ends the call.
+                if (lastsend == true)
+                {
+                    if ((argint >= 0) && (argint <= 255))
+                    {
+                        // The next sequence follows the acknowledged one, for example 255 + 1 wraps to
+                        // 0.
+                        sequence = argint + 1;
+                        if (sequence > 255)
+                        {
+                            sequence = 0;
+                        }
+
+                        number++;
+
+                        if (number > 20)
+                        {
+                            number = 0;
+                        }
+
+                        data[number].SetSequence((byte)sequence);
+                        data[number].SetEmpty(34);
+                        data[number].SetLast(true);
+                        SendToTransceiver(data[number].GetBuffer());
+                        EndSendStatus();
+                        return;
+                    }
+                }
+
+                // In-order acknowledgement: advance the sequence by one, and the slot index by one.
+                if (argint == sequence)
+                {
+                    //続き
+                    sequence++;
                     if (sequence > 255)
                     {
                         sequence = 0;
@@ -309,82 +348,6 @@ namespace DSTARAP
 
                     number++;
 
-                    if (number > 20)
-                    {
-                        number = 0;
-                    }
-
-                    data[number].SetSequence((byte)sequence);
-                    data[number].SetEmpty(34);
-                    data[number].SetLast(true);
-                    SendToTransceiver(data[number].GetBuffer());
-                    EndSendStatus();
-                    return;
-                }
-            }
-
-            // In-order acknowledgement: advance the sequence by one, and the slot index by one.
-            if (argint == sequence)
-            {
-                //続き
-                sequence++;
-                if (sequence > 255)
-                {
-                    sequence = 0;
-                }
-
-                number++;
-
-                if (number > 20)
-                {
-                    number = 0;
-                }
-
-                if (data[number].GetUnread() == false)
-                {
-                    data[number].SetEmpty(17);
-                    emptysend++;
-                }
-                else
-                {
-                    emptysend = 0;
-                }
-
-                // After 100 padding frames in a row the frame is turned into a terminator. It
-                // still goes out now, and lastsend closes the call on the next acknowledgement.
-                if (emptysend >= 100)
-                {
-                    //送るデータが100回連続からだ
-
-                    data[number].SetEmpty(33);
-                    lastsend = true;
-                }
-
-                data[number].SetSequence((byte)sequence);
-                SendToTransceiver(data[number].GetBuffer());
-                if (data[number].GetIsLast() == true)
-                {
-                    //ラスト送ったら
-                    EndSendStatus();
-                    return;
-                }
-            }
-            else
-            {
-                //シーケンス番号がちがうよー
-                //ちがうシーケンスをひっくり返す
-
-                //inバリッド
-                if ((argint >= 0) && (argint <= 255))
-                {
-                    sequence = argint + 1;
-
-                    if (sequence > 255)
-                    {
-                        sequence = 0;
-                    }
-
-                    number++;
                     if (number > 20)
                     {
                         number = 0;
@@ -400,6 +363,8 @@ namespace DSTARAP
                         emptysend = 0;
                     }
 
+                    // After 100 padding frames in a row the frame is turned into a terminator. It
+                    // still goes out now, and lastsend closes the call on the next acknowledgement.
                     if (emptysend >= 100)
                     {
                         //送るデータが100回連続からだ
@@ -414,6 +379,55 @@ namespace DSTARAP
                     {
                         //ラスト送ったら
                         EndSendStatus();
+                        return;
+                    }
+                }
+                else
+                {
+                    //シーケンス番号がちがうよー
+                    //ちがうシーケンスをひっくり返す
+
+                    //inバリッド
+                    if ((argint >= 0) && (argint <= 255))
+                    {
+                        sequence = argint + 1;
+
+                        if (sequence > 255)
+                        {
+                            sequence = 0;
+                        }
+
+                        number++;
+                        if (number > 20)
+                        {
+                            number = 0;
+                        }
+
+                        if (data[number].GetUnread() == false)
+                        {
+                            data[number].SetEmpty(17);
+                            emptysend++;
+                        }
+                        else
+                        {
+                            emptysend = 0;
+                        }
+
+                        if (emptysend >= 100)
+                        {
+                            //送るデータが100回連続からだ
+
+                            data[number].SetEmpty(33);
+                            lastsend = true;
+                        }
+
+                        data[number].SetSequence((byte)sequence);
+                        SendToTransceiver(data[number].GetBuffer());
+                        if (data[number].GetIsLast() == true)
+                        {
+                            //ラスト送ったら
+                            EndSendStatus();
+                        }
                     }
                 }
             }
@@ -652,15 +666,18 @@ namespace DSTARAP
                     return;
                 }
 
-                dataqueue.Enqueue(argbuf);
-
-                if (sendactive == false)
+                lock (lock_dataqueue)
                 {
-                    // Relaying starts once 10 frames are buffered, or earlier when the top three
-                    // bits of byte 14 equal 0x40, so a short call still goes out.
-                    if ((dataqueue.Count >= 10) || ((argbuf[14] & 0xE0) == 0x40))
+                    dataqueue.Enqueue(argbuf);
+
+                    if (sendactive == false)
                     {
-                        sendactive = true;
+                        // Relaying starts once 10 frames are buffered, or earlier when the top
+                        // three bits of byte 14 equal 0x40, so a short call still goes out.
+                        if ((dataqueue.Count >= 10) || ((argbuf[14] & 0xE0) == 0x40))
+                        {
+                            sendactive = true;
+                        }
                     }
                 }
             }
@@ -725,21 +742,24 @@ namespace DSTARAP
                 }
                 byte[] tmpbyte = new byte[27];
                 Array.Copy(argbuf, 0, tmpbyte, 0, 27);
-                dataqueue.Enqueue(tmpbyte);
-
-                if (sendactive == false)
+                lock (lock_dataqueue)
                 {
-                    if ((dataqueue.Count >= 10) || ((argbuf[14] & 0xE0) == 0x40))
+                    dataqueue.Enqueue(tmpbyte);
+
+                    if (sendactive == false)
                     {
-                        sendactive = true;
+                        if ((dataqueue.Count >= 10) || ((argbuf[14] & 0xE0) == 0x40))
+                        {
+                            sendactive = true;
+                        }
                     }
                 }
             }
         }
         /// <summary>
         /// Returns false without sending when the form is inactive, the transceiver side is
-        /// receiving, or no transceiver is connected. lastsenddata advances only on a real send,
-        /// and both timeouts rely on that.
+        /// receiving, or no transceiver is connected. lastsenddata advances only on a real send and
+        /// when a call begins, and both timeouts rely on that.
         /// </summary>
         public bool SendToTransceiver(byte[] argwritebytes)
         {
@@ -784,11 +804,16 @@ namespace DSTARAP
         {
             headeractive = true;
             sendactive = false;
-            dataqueue.Clear();
-
-            for (int i1 = 0; i1 < 21; i1++)
+            // The new call's idle time is counted from now, not from the previous call's sends.
+            lastsenddata = DateTime.Now.Ticks;
+            lock (lock_dataqueue)
             {
-                data[i1].ResetUnread();
+                dataqueue.Clear();
+
+                for (int i1 = 0; i1 < 21; i1++)
+                {
+                    data[i1].ResetUnread();
+                }
             }
 
             returnerrorlist.Clear();

@@ -269,10 +269,9 @@ namespace DSTARAP
                 /// 時間が立っていたら受け付ける。
                 /// 立ってなかったらヘッダは変化されていない
                 DateTime tmptime = DateTime.Now;
-                // lastsenddata only moves forward while frames are sent. So a header repeated
-                // within 20 s (200,000,000 ticks) of that time is taken as the same transmission
-                // and ignored.
-                if (tmptime.Ticks - lastsenddata <= 200000000)
+                // A header repeated within 20 s (200,000,000 ticks) of the accepted one is taken
+                // as the same transmission and ignored.
+                if (tmptime.Ticks - lastrecvheader <= 200000000)
                 {
                     return false;
                 }
@@ -315,14 +314,16 @@ namespace DSTARAP
             {
                 return false;
             }
-            // The enqueue and the count here take no lock, while the sender dequeues under
-            // lock_dataqueue.
-            dataqueue.Enqueue(argdata);
-            // Sending starts after 20 buffered frames, or right away on the last frame, so short
-            // transmissions are still relayed.
-            if (dataqueue.Count >= 20 || argdata.GetIsLast())
+            // The enqueue and the count take lock_dataqueue, as the sender's dequeue does.
+            lock (lock_dataqueue)
             {
-                sendactive = true;
+                dataqueue.Enqueue(argdata);
+                // Sending starts after 20 buffered frames, or right away on the last frame, so
+                // short transmissions are still relayed.
+                if (dataqueue.Count >= 20 || argdata.GetIsLast())
+                {
+                    sendactive = true;
+                }
             }
             return true;
         }

@@ -77,9 +77,10 @@ namespace DSTARAP
                 return;
             }
 
+            TcpClient tcpclient = null;
             try
             {
-                TcpClient tcpclient = new TcpClient(argaddress, 30000);
+                tcpclient = new TcpClient(argaddress, 30000);
 
                 NetworkStream networkstream = tcpclient.GetStream();
                 networkstream.ReadTimeout = 10000;
@@ -95,6 +96,11 @@ namespace DSTARAP
             }
             catch (Exception)
             {
+                // A failed write still releases the connection.
+                if (tcpclient != null)
+                {
+                    tcpclient.Close();
+                }
             }
 
             loglist.Clear();

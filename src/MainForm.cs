@@ -851,7 +851,7 @@ namespace DSTARAP
 		{
 			string stringtmp;
 			stringtmp = Encoding.ASCII.GetString(argbyte);
-			stringtmp.Trim();
+			stringtmp = stringtmp.Trim();
 			return stringtmp;
 		}
 		private void comPortPToolStripMenuItem_Click(object sender, EventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -155,6 +156,17 @@ namespace DSTARAP.Tests
                 Assert.True(radio.GetHeaderActive());
                 gateway.Radio(Gateway.Voice(0));
                 Assert.Single(voice);
+
+                // Three silent seconds drop the link back to sync, and after a new sync it polls
+                // the radio again instead of dropping at once.
+                Func<object> connect = () => Gateway.Call(link, "SerialConnect");
+                Task<object> first = Task.Run(connect);
+                Assert.True(gateway.Until(() => first.IsCompleted, 6000));
+                Assert.False((bool)first.Result);
+                gateway.Radio(0xff, 0xff, 0xff);
+                Assert.True((bool)Gateway.Get(link, "connecting"));
+                Task<object> second = Task.Run(connect);
+                Assert.False(gateway.Until(() => second.IsCompleted, 1500));
             }
         }
 
