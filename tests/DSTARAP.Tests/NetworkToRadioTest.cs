@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -84,15 +85,22 @@ namespace DSTARAP.Tests
                 gateway.Start();
                 FrameFromNetworkManagement relay = gateway.Form.GetFrameFromNetworkManagement();
                 byte[] header = Gateway.NetHeader(5, 6, "JA3XYZ", "JQ1ZYC G", 0x01);
-                Gateway.Send(gateway.Remote("127.0.0.2"), header);
 
-                DateTime end = DateTime.Now.AddSeconds(1);
-                while (DateTime.Now < end)
+                // The radio talks every 10 ms for a second, from before the header arrives and
+                // from a thread of its own so that the UI thread's pumping cannot open a 0.1 s gap.
+                gateway.Radio(0x03, 0x03, 0x00, 0xff);
+                Gateway.Send(gateway.Remote("127.0.0.2"), header);
+                Task radio = Task.Run(() =>
                 {
-                    gateway.Radio(0x03, 0x03, 0x00, 0xff);
-                    Assert.NotEqual(header, gateway.RadioHeader());
-                    gateway.Until(() => false, 20);
-                }
+                    DateTime end = DateTime.Now.AddSeconds(1);
+                    while (DateTime.Now < end)
+                    {
+                        gateway.Radio(0x03, 0x03, 0x00, 0xff);
+                        Thread.Sleep(10);
+                    }
+                });
+                gateway.Until(() => radio.IsCompleted);
+                Assert.NotEqual(header, gateway.RadioHeader());
                 Assert.True(gateway.Until(() => gateway.RadioHeader().SequenceEqual(header)));
                 Assert.True(gateway.Until(() => ((ICollection)Gateway.Get(relay, "dataqueue")).Count == 9));
             }
