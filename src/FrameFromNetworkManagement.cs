@@ -476,8 +476,8 @@ namespace DSTARAP
 
                     if (tmpheader.WriteFrame(argbuf) == 0)
                     {
-                        FrameFromNetworkManagement_RelayUnavailable_FromNetwork h1 = new FrameFromNetworkManagement_RelayUnavailable_FromNetwork(mainform, tmpheader);
-                        h1.Run();
+                        FrameFromNetworkManagement_RelayUnavailable_FromNetwork relayunavailable = new FrameFromNetworkManagement_RelayUnavailable_FromNetwork(mainform, tmpheader);
+                        relayunavailable.Run();
                     }
 
                     return;
@@ -504,8 +504,8 @@ namespace DSTARAP
 
                     if (tmpheader.WriteFrame(argbuf) == 0)
                     {
-                        FrameFromNetworkManagement_RelayUnavailable_ToNetwork h1 = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
-                        h1.Run();
+                        FrameFromNetworkManagement_RelayUnavailable_ToNetwork relayunavailable = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
+                        relayunavailable.Run();
                     }
 
                     return;
@@ -540,8 +540,8 @@ namespace DSTARAP
 
                         if (tmpheader.WriteFrame(argbuf) == 0)
                         {
-                            FrameFromNetworkManagement_RelayUnavailable_ToNetwork h1 = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
-                            h1.Run();
+                            FrameFromNetworkManagement_RelayUnavailable_ToNetwork relayunavailable = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
+                            relayunavailable.Run();
                         }
 
                         return;
@@ -583,8 +583,8 @@ namespace DSTARAP
 
                                 if (tmpheader.WriteFrame(argbuf) == 0)
                                 {
-                                    FrameFromNetworkManagement_RelayUnavailable_ToNetwork h1 = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
-                                    h1.Run();
+                                    FrameFromNetworkManagement_RelayUnavailable_ToNetwork relayunavailable = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
+                                    relayunavailable.Run();
                                 }
 
                                 return;
@@ -618,8 +618,8 @@ namespace DSTARAP
 
                         if (tmpheader.WriteFrame(argbuf) == 0)
                         {
-                            FrameFromNetworkManagement_RelayUnavailable_ToNetwork h1 = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
-                            h1.Run();
+                            FrameFromNetworkManagement_RelayUnavailable_ToNetwork relayunavailable = new FrameFromNetworkManagement_RelayUnavailable_ToNetwork(mainform, tmpheader);
+                            relayunavailable.Run();
                         }
 
                         return;

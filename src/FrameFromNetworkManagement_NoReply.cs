@@ -68,7 +68,7 @@ namespace DSTARAP
         {
             // The task runs detached and is never awaited; an exception inside it is not seen by
             // the caller.
-            var plugin = System.Threading.Tasks.Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
 
                 // 無限ループ

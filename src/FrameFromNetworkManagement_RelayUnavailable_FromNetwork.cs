@@ -47,7 +47,7 @@ namespace DSTARAP
         {
             // This loop never times out on its own. It ends only on silence followed by the error,
             // on a new transmission, or when the form goes inactive.
-            var plugin = System.Threading.Tasks.Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
 
                 // 無限ループ

@@ -40,7 +40,7 @@ namespace DSTARAP
         {
             // Runs detached. Every early exit deletes the inquiry entry keyed by random1/random2
             // so no pending inquiry is left behind.
-            var plugin = System.Threading.Tasks.Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
 
                 // 送信終了から5秒経ったら強制終了
@@ -163,10 +163,10 @@ namespace DSTARAP
                 frame[53] = (byte)0x20;
 
                 // PFCS作成
-                int PFCS = MakePFCS(frame);
+                int pfcs = MakePFCS(frame);
                 // The PFCS is stored low byte first, as MakePFCS returns it.
-                frame[54] = (byte)(PFCS & 0xff);
-                frame[55] = (byte)((PFCS >> 8) & 0xff);
+                frame[54] = (byte)(pfcs & 0xff);
+                frame[55] = (byte)((pfcs >> 8) & 0xff);
 
                 // 送信
                 for(int loop1 = 0; loop1 < 5; loop1++)

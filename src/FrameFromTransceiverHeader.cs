@@ -24,7 +24,7 @@ namespace DSTARAP
         private byte random1;
         private byte random2;
 
-        private bool invaildcs;
+        private bool invalidcs;
 
         private NetworkTarget address;
 
@@ -56,29 +56,29 @@ namespace DSTARAP
             random1 = (byte)rnd.Next(0xff);
             random2 = (byte)rnd.Next(0xff);
 
-            // Bytes outside printable ASCII 0x20-0x7e become spaces and set invaildcs, so every
+            // Bytes outside printable ASCII 0x20-0x7e become spaces and set invalidcs, so every
             // string built from these fields is printable.
             for (int cnt = 0; cnt < 8; cnt++)
             {
                 if (rpt1[cnt] < 0x20 || rpt1[cnt] > 0x7e)
                 {
                     rpt1[cnt] = 0x20;
-                    invaildcs = true;
+                    invalidcs = true;
                 }
                 if (rpt2[cnt] < 0x20 || rpt2[cnt] > 0x7e)
                 {
                     rpt2[cnt] = 0x20;
-                    invaildcs = true;
+                    invalidcs = true;
                 }
                 if (ur[cnt] < 0x20 || ur[cnt] > 0x7e)
                 {
                     ur[cnt] = 0x20;
-                    invaildcs = true;
+                    invalidcs = true;
                 }
                 if (my1[cnt] < 0x20 || my1[cnt] > 0x7e)
                 {
                     my1[cnt] = 0x20;
-                    invaildcs = true;
+                    invalidcs = true;
                 }
             }
             for (int cnt = 0; cnt < 4; cnt++)
@@ -86,7 +86,7 @@ namespace DSTARAP
                 if (my2[cnt] < 0x20 || my2[cnt] > 0x7e)
                 {
                     my2[cnt] = 0x20;
-                    invaildcs = true;
+                    invalidcs = true;
                 }
             }
 
@@ -136,7 +136,7 @@ namespace DSTARAP
 
         /// <summary>
         /// Copies 8 bytes from argstart, which must leave 8 bytes in argrpt1 or Array.Copy throws.
-        /// Unprintable bytes become spaces, but invaildcs is not set.
+        /// Unprintable bytes become spaces, but invalidcs is not set.
         /// </summary>
         public void SetRpt1(byte[] argrpt1, int argstart)
         {
@@ -266,9 +266,9 @@ namespace DSTARAP
             return infostr;
         }
 
-        public bool GetInvaildCS()
+        public bool GetInvalidCS()
         {
-            return invaildcs;
+            return invalidcs;
         }
 
         /// <summary>

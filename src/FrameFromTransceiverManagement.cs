@@ -102,8 +102,8 @@ namespace DSTARAP
                             // same.
                             if (sendurerror)
                             {
-                                tmpnoreply = new FrameFromNetworkManagement_NoReply(mainform, this.header);
-                                tmpnoreply.Run();
+                                noreply = new FrameFromNetworkManagement_NoReply(mainform, this.header);
+                                noreply.Run();
                             }
                             // The address is checked again because it may have been cleared since
                             // the check at the top of the loop.
@@ -111,7 +111,7 @@ namespace DSTARAP
                             {
                                 if (sendurerror)
                                 {
-                                    tmpnoreply.SendEnd();
+                                    noreply.SendEnd();
                                 }
                                 EndSendStatus();
                                 continue;
@@ -139,7 +139,7 @@ namespace DSTARAP
                                         {
                                             if (sendurerror)
                                             {
-                                                tmpnoreply.SendEnd();
+                                                noreply.SendEnd();
                                             }
                                             EndSendStatus();
                                             break;
@@ -161,7 +161,7 @@ namespace DSTARAP
                                             SendToDSTARGWEmptyData2();
                                             if (sendurerror)
                                             {
-                                                tmpnoreply.SendEnd();
+                                                noreply.SendEnd();
                                             }
                                             EndSendStatus();
                                             break;
@@ -300,8 +300,8 @@ namespace DSTARAP
             lastrecvheader = DateTime.Now.Ticks;
             FormatSendStatus();
 
-            FrameFromTransceiverManagement_CallsignInquiry cs = new FrameFromTransceiverManagement_CallsignInquiry(mainform, this, argheader);
-            cs.Run();
+            FrameFromTransceiverManagement_CallsignInquiry callsigninquiry = new FrameFromTransceiverManagement_CallsignInquiry(mainform, this, argheader);
+            callsigninquiry.Run();
 
             return true;
         }
@@ -482,10 +482,10 @@ namespace DSTARAP
             Array.Copy(header.GetMy2(), 0, send, 50, 4);
 
             // The checksum covers send[15..53] and is stored low byte first in bytes 54 and 55.
-            int tmpivalue = MakePFCS(send);
+            int pfcs = MakePFCS(send);
 
-            send[54] = (byte)(tmpivalue & 0x00FF);
-            send[55] = (byte)((tmpivalue & 0xFF00) >> 8);
+            send[54] = (byte)(pfcs & 0x00FF);
+            send[55] = (byte)((pfcs & 0xFF00) >> 8);
 
             // The header is sent five times in a row to each address. Its success is never
             // checked, and the method always returns true.
@@ -626,35 +626,35 @@ namespace DSTARAP
         /// </summary>
         private int MakePFCS(byte[] argbytes)
         {
-            byte tmpcvalue;
-            int tmpivalue = 0xffff;
+            byte mask;
+            int crc = 0xffff;
             {
                 int j;
                 for (byte i = 15; i < 54; i++)
                 {
-                    tmpcvalue = 0x01;
+                    mask = 0x01;
                     for (byte m = 0; m < 8; m++)
                     {
                         j = 0;
-                        if ((argbytes[i] & tmpcvalue) != 0)
+                        if ((argbytes[i] & mask) != 0)
                         {
                             j = 1;
                         }
-                        j = (tmpivalue ^ j) & 0x0001;
-                        tmpivalue >>= 1;
+                        j = (crc ^ j) & 0x0001;
+                        crc >>= 1;
                         if (j != 0x00)
                         {
-                            tmpivalue ^= 0x8408;
+                            crc ^= 0x8408;
                         }
-                        tmpcvalue <<= 1;
+                        mask <<= 1;
                     }
                 }
             }
-            tmpivalue ^= 0xffff;
-            return tmpivalue;
+            crc ^= 0xffff;
+            return crc;
         }
         private FrameFromTransceiverHeader header;
-        private FrameFromNetworkManagement_NoReply tmpnoreply;
+        private FrameFromNetworkManagement_NoReply noreply;
         private long lastsenddata;
         private long nowtime;
         private int lastsendnumber;

@@ -53,11 +53,11 @@ namespace DSTARAP
         {
             // The steps run in order on one background task. Each server wait can block for up to
             // 5 s.
-            var plugin = System.Threading.Tasks.Task.Factory.StartNew(() =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
 
                 // 不正なコールサインだったら即エラー
-                if (header.GetInvaildCS())
+                if (header.GetInvalidCS())
                 {
                     // ステータス表示
                     mainform.SetStatusLabelText(header.GetInfoString());

@@ -152,7 +152,7 @@ namespace DSTARAP
 			// 
 			resources.ApplyResources(this.tb_gwcallsign, "tb_gwcallsign");
 			this.tb_gwcallsign.Name = "tb_gwcallsign";
-			this.tb_gwcallsign.TextChanged += new System.EventHandler(this.tb_rptcallsign_TextChanged);
+			this.tb_gwcallsign.TextChanged += new System.EventHandler(this.tb_gwcallsign_TextChanged);
 			// 
 			// lbl_gwtype
 			// 

@@ -150,7 +150,7 @@ namespace DSTARAP
 		{
 			btn_apply.ForeColor = System.Drawing.Color.FromArgb(255, 0, 0);
 		}
-		private void tb_rptcallsign_TextChanged(object sender, EventArgs e)
+		private void tb_gwcallsign_TextChanged(object sender, EventArgs e)
 		{
 			btn_apply.ForeColor = System.Drawing.Color.FromArgb(255, 0, 0);
 		}
