@@ -392,7 +392,7 @@ namespace DSTARAP
                         // command[2] is passed as the ack number.
                         if (sendmode == true && command[3] == 0x00)
                         {
-                            mainform.GetFrameFromNetworkManagement().RecvAck(Convert.ToInt32(command[2]));
+                            mainform.GetFrameFromNetworkManagement().RecvAck(command[2]);
                         }
                     }
                 }

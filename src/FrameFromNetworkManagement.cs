@@ -135,10 +135,9 @@ namespace DSTARAP
                                 }
                                 else
                                 {
-                                    DateTime dt = DateTime.Now;
                                     // 1,000,000 ticks is 100 ms; without send mode within that
                                     // window the call is dropped.
-                                    if (dt.Ticks - lastsendheader > 1000000)
+                                    if (DateTime.Now.Ticks - lastsendheader > 1000000)
                                     {
                                         EndSendStatus();
                                         break;
@@ -198,7 +197,7 @@ namespace DSTARAP
 
                                 // Moves at most 10 queued frames into their slots before the first
                                 // send; later frames are moved one per acknowledgement in RecvAck.
-                                if (dataqueue.Count() >= 10)
+                                if (dataqueue.Count >= 10)
                                 {
                                     n1 = 10;
                                 }
@@ -247,10 +246,9 @@ namespace DSTARAP
                                 }
                                 else
                                 {
-                                    DateTime dt = DateTime.Now;
                                     // 50,000,000 ticks is 5 s; a pause that long since the last
                                     // successful send ends the call.
-                                    if (dt.Ticks - lastsenddata > 50000000)
+                                    if (DateTime.Now.Ticks - lastsenddata > 50000000)
                                     {
                                         EndSendStatus();
                                     }
@@ -293,7 +291,7 @@ namespace DSTARAP
 
                 // Moves one queued frame per acknowledgement so the ring refills at the pace the
                 // transceiver consumes it.
-                if (dataqueue.Count() >= 1)
+                if (dataqueue.Count >= 1)
                 {
                     try
                     {
@@ -551,10 +549,9 @@ namespace DSTARAP
                         //呼び出し用のヘッダを送出?
                         if (headeractive == true)
                         {
-                            DateTime dt = DateTime.Now;
                             // 10,000,000 ticks is 1 s. A header-only call with no send for that
                             // long is treated as stale and may be replaced by this header.
-                            if (dt.Ticks - lastsenddata > 10000000)
+                            if (DateTime.Now.Ticks - lastsenddata > 10000000)
                             {
                                 EndSendStatus();
                             }
@@ -701,8 +698,7 @@ namespace DSTARAP
 
                 if (headeractive == true)
                 {
-                    DateTime dt = DateTime.Now;
-                    if (dt.Ticks - lastsenddata > 10000000)
+                    if (DateTime.Now.Ticks - lastsenddata > 10000000)
                     {
                         EndSendStatus();
                     }

@@ -64,7 +64,7 @@ namespace DSTARAP
                             // error is played over it. An interrupted sleep is ignored.
                             System.Threading.Thread.Sleep(500);
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
                         }
 
@@ -90,7 +90,7 @@ namespace DSTARAP
                         // A 10 ms poll keeps the 0.1 s silence check accurate to about one poll.
                         System.Threading.Thread.Sleep(10);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                 }
@@ -110,33 +110,33 @@ namespace DSTARAP
 
                 // エラーフレーム作成(ビットレート要求応答)
                 // FRAME0からFRAME7
-                frame_data[0] = (byte)0x44;
-                frame_data[1] = (byte)0x53;
-                frame_data[2] = (byte)0x56;
-                frame_data[3] = (byte)0x54;
-                frame_data[4] = (byte)0x20;
-                frame_data[5] = (byte)0x00;
-                frame_data[6] = (byte)0x00;
-                frame_data[7] = (byte)0x00;
-                frame_data[8] = (byte)0x20;
-                frame_data[9] = (byte)0x01;
-                frame_data[10] = (byte)0x01;
-                frame_data[11] = (byte)0x00;
-                frame_data[12] = (byte)header.GetRandom1();
-                frame_data[13] = (byte)header.GetRandom2();
-                frame_data[14] = (byte)0x00;
-                frame_data[15] = (byte)0x9e;
-                frame_data[16] = (byte)0x8d;
-                frame_data[17] = (byte)0x32;
-                frame_data[18] = (byte)0x88;
-                frame_data[19] = (byte)0x26;
-                frame_data[20] = (byte)0x1a;
-                frame_data[21] = (byte)0x3f;
-                frame_data[22] = (byte)0x61;
-                frame_data[23] = (byte)0xe8;
-                frame_data[24] = (byte)0x16;
-                frame_data[25] = (byte)0x29;
-                frame_data[26] = (byte)0xf5;
+                frame_data[0] = 0x44;
+                frame_data[1] = 0x53;
+                frame_data[2] = 0x56;
+                frame_data[3] = 0x54;
+                frame_data[4] = 0x20;
+                frame_data[5] = 0x00;
+                frame_data[6] = 0x00;
+                frame_data[7] = 0x00;
+                frame_data[8] = 0x20;
+                frame_data[9] = 0x01;
+                frame_data[10] = 0x01;
+                frame_data[11] = 0x00;
+                frame_data[12] = header.GetRandom1();
+                frame_data[13] = header.GetRandom2();
+                frame_data[14] = 0x00;
+                frame_data[15] = 0x9e;
+                frame_data[16] = 0x8d;
+                frame_data[17] = 0x32;
+                frame_data[18] = 0x88;
+                frame_data[19] = 0x26;
+                frame_data[20] = 0x1a;
+                frame_data[21] = 0x3f;
+                frame_data[22] = 0x61;
+                frame_data[23] = 0xe8;
+                frame_data[24] = 0x16;
+                frame_data[25] = 0x29;
+                frame_data[26] = 0xf5;
 
                 // The unmodified network header is sent here, unlike the other error paths, which
                 // build their own header.
@@ -151,37 +151,37 @@ namespace DSTARAP
 
                 // エラーフレーム作成(ビットレート要求応答)
                 // FRAME7
-                frame_data[14] = (byte)0x07;
-                frame_data[15] = (byte)0x9e;
-                frame_data[16] = (byte)0x8d;
-                frame_data[17] = (byte)0x32;
-                frame_data[18] = (byte)0x88;
-                frame_data[19] = (byte)0x26;
-                frame_data[20] = (byte)0x1a;
-                frame_data[21] = (byte)0x3f;
-                frame_data[22] = (byte)0x61;
-                frame_data[23] = (byte)0xe8;
-                frame_data[24] = (byte)0x55;
-                frame_data[25] = (byte)0x55;
-                frame_data[26] = (byte)0x55;
+                frame_data[14] = 0x07;
+                frame_data[15] = 0x9e;
+                frame_data[16] = 0x8d;
+                frame_data[17] = 0x32;
+                frame_data[18] = 0x88;
+                frame_data[19] = 0x26;
+                frame_data[20] = 0x1a;
+                frame_data[21] = 0x3f;
+                frame_data[22] = 0x61;
+                frame_data[23] = 0xe8;
+                frame_data[24] = 0x55;
+                frame_data[25] = 0x55;
+                frame_data[26] = 0x55;
 
                 mainform.GetFrameFromNetworkManagement().RecvErrorMsg(frame_data);
 
                 // エラーフレーム作成(ビットレート要求応答)
                 // FRAME72
-                frame_data[14] = (byte)0x48;
-                frame_data[15] = (byte)0x55;
-                frame_data[16] = (byte)0xc8;
-                frame_data[17] = (byte)0x7a;
-                frame_data[18] = (byte)0x55;
-                frame_data[19] = (byte)0x55;
-                frame_data[20] = (byte)0x55;
-                frame_data[21] = (byte)0x55;
-                frame_data[22] = (byte)0x55;
-                frame_data[23] = (byte)0x55;
-                frame_data[24] = (byte)0x55;
-                frame_data[25] = (byte)0x55;
-                frame_data[26] = (byte)0x55;
+                frame_data[14] = 0x48;
+                frame_data[15] = 0x55;
+                frame_data[16] = 0xc8;
+                frame_data[17] = 0x7a;
+                frame_data[18] = 0x55;
+                frame_data[19] = 0x55;
+                frame_data[20] = 0x55;
+                frame_data[21] = 0x55;
+                frame_data[22] = 0x55;
+                frame_data[23] = 0x55;
+                frame_data[24] = 0x55;
+                frame_data[25] = 0x55;
+                frame_data[26] = 0x55;
 
                 mainform.GetFrameFromNetworkManagement().RecvErrorMsg(frame_data);
             }

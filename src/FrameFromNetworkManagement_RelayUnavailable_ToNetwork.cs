@@ -45,8 +45,7 @@ namespace DSTARAP
 
                 // 送信終了から5秒経ったら強制終了
                 long recvstart;
-                System.DateTime dt = System.DateTime.Now;
-                recvstart = dt.Ticks;
+                recvstart = System.DateTime.Now.Ticks;
 
                 // 現在時刻
                 long nowtime = 0;
@@ -118,7 +117,7 @@ namespace DSTARAP
                         // The loop polls every 50 ms, about 100 polls before the 5 s timeout.
                         System.Threading.Thread.Sleep(50);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         mainform.GetServerInquiryManagement().Delete(random1, random2);
                         return;
@@ -127,40 +126,40 @@ namespace DSTARAP
 
                 // エラーメッセージフレーム作成
                 Byte[] frame = new Byte[56];
-                frame[0] = (byte)0x44;
-                frame[1] = (byte)0x53;
-                frame[2] = (byte)0x56;
-                frame[3] = (byte)0x54;
-                frame[4] = (byte)0x10;
-                frame[5] = (byte)0x00;
-                frame[6] = (byte)0x00;
-                frame[7] = (byte)0x00;
-                frame[8] = (byte)0x20;
-                frame[9] = (byte)0x01;
-                frame[10] = (byte)0x01;
-                frame[11] = (byte)0x00;
+                frame[0] = 0x44;
+                frame[1] = 0x53;
+                frame[2] = 0x56;
+                frame[3] = 0x54;
+                frame[4] = 0x10;
+                frame[5] = 0x00;
+                frame[6] = 0x00;
+                frame[7] = 0x00;
+                frame[8] = 0x20;
+                frame[9] = 0x01;
+                frame[10] = 0x01;
+                frame[11] = 0x00;
                 // This frame gets a fresh random pair, unrelated to the inquiry key or to the
                 // incoming header.
                 frame[12] = (byte)r.Next(255);
                 frame[13] = (byte)r.Next(255);
-                frame[14] = (byte)0x80;
-                frame[15] = (byte)0x01;
+                frame[14] = 0x80;
+                frame[15] = 0x01;
 
-                frame[16] = (byte)0x00;
-                frame[17] = (byte)0x00;
+                frame[16] = 0x00;
+                frame[17] = 0x00;
                 // The area and zone repeaters are looked up for the same callsign whose route was
                 // just found.
                 Array.Copy(mainform.GetGateWayDataManagement().GetAreaRpt(header.GetMy()), 0, frame, 18, 8);
                 Array.Copy(mainform.GetGateWayDataManagement().GetZoneRpt(header.GetMy()), 0, frame, 26, 7);
-                frame[33] = (byte)0x47;
+                frame[33] = 0x47;
                 Array.Copy(header.GetMy(), 0, frame, 34, 8);
                 // Only 7 bytes are copied here, so byte 48 keeps its zero from array allocation.
                 Array.Copy(mainform.GetMyCallSign(), 0, frame, 42, 7);
-                frame[49] = (byte)0x20;
-                frame[50] = (byte)0x20;
-                frame[51] = (byte)0x20;
-                frame[52] = (byte)0x20;
-                frame[53] = (byte)0x20;
+                frame[49] = 0x20;
+                frame[50] = 0x20;
+                frame[51] = 0x20;
+                frame[52] = 0x20;
+                frame[53] = 0x20;
 
                 // PFCS作成
                 int pfcs = MakePFCS(frame);
@@ -219,7 +218,7 @@ namespace DSTARAP
             // the expected value.
             crc ^= 0xFFFF;
 
-            return (int)crc;
+            return crc;
         }
 
     }

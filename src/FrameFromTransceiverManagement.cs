@@ -62,7 +62,7 @@ namespace DSTARAP
                             {
                                 Thread.Sleep(10);
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
                             }
                         }
@@ -83,8 +83,7 @@ namespace DSTARAP
                                 }
                                 else
                                 {
-                                    DateTime now = DateTime.Now;
-                                    if (now.Ticks - mainform.GetFrameFromNetworkManagement().GetLastSendEnd() > 100000000)
+                                    if (DateTime.Now.Ticks - mainform.GetFrameFromNetworkManagement().GetLastSendEnd() > 100000000)
                                     {
                                         // もし前の通信から10秒以上間が空いて、
                                         // 同じ行き先宛だったらエラー
@@ -175,8 +174,7 @@ namespace DSTARAP
                                 lastsenddata += 200000;
                                 while (true)
                                 {
-                                    DateTime now = DateTime.Now;
-                                    if (now.Ticks - lastsenddata >= 150000)
+                                    if (DateTime.Now.Ticks - lastsenddata >= 150000)
                                     {
                                         break;
                                     }
@@ -184,7 +182,7 @@ namespace DSTARAP
                                     {
                                         Thread.Sleep(2);
                                     }
-                                    catch (Exception e)
+                                    catch (Exception)
                                     {
                                     }
                                 }
@@ -192,10 +190,9 @@ namespace DSTARAP
                         }
                         else
                         {
-                            DateTime now = DateTime.Now;
                             // 200,000,000 ticks is 20 s. This drops a header whose data never
                             // filled the queue or reached a last frame.
-                            if (now.Ticks - lastrecvheader >= 200000000)
+                            if (DateTime.Now.Ticks - lastrecvheader >= 200000000)
                             {
                                 EndSendStatus();
                             }
@@ -205,7 +202,7 @@ namespace DSTARAP
                                 {
                                     Thread.Sleep(10);
                                 }
-                                catch (Exception e)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -237,7 +234,7 @@ namespace DSTARAP
                     {
                         Thread.Sleep(10);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                 }
@@ -268,10 +265,9 @@ namespace DSTARAP
                 /// ２回目のヘッダ受信
                 /// 時間が立っていたら受け付ける。
                 /// 立ってなかったらヘッダは変化されていない
-                DateTime tmptime = DateTime.Now;
                 // A header repeated within 20 s (200,000,000 ticks) of the accepted one is taken
                 // as the same transmission and ignored.
-                if (tmptime.Ticks - lastrecvheader <= 200000000)
+                if (DateTime.Now.Ticks - lastrecvheader <= 200000000)
                 {
                     return false;
                 }
@@ -382,7 +378,7 @@ namespace DSTARAP
                 byte[] log = new byte[80];
 
                 // 時間オフセットを計算する
-                double utcSecs = (DateTime.UtcNow.ToUniversalTime() - UNIX_EPOCH).TotalSeconds;
+                double utcSecs = (DateTime.UtcNow - UNIX_EPOCH).TotalSeconds;
 
                 // 秒オフセットは、Epoch Unix 1970 からの秒
                 UInt32 offsetSecs = (UInt32)Math.Truncate(utcSecs);

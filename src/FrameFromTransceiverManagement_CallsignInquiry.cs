@@ -245,8 +245,7 @@ namespace DSTARAP
 
             // 現在時刻を取得
             long recvstart;
-            System.DateTime dt = System.DateTime.Now;
-            recvstart = dt.Ticks;
+            recvstart = System.DateTime.Now.Ticks;
 
             // 現在時刻
             long nowtime = 0;
@@ -325,7 +324,7 @@ namespace DSTARAP
                 {
                     System.Threading.Thread.Sleep(10);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     mainform.GetServerInquiryManagement().Delete(random1, random2);
                     return false;
@@ -347,8 +346,7 @@ namespace DSTARAP
 
             // 現在時刻を取得
             long recvstart;
-            System.DateTime dt = System.DateTime.Now;
-            recvstart = dt.Ticks;
+            recvstart = System.DateTime.Now.Ticks;
 
             // 現在時刻
             long nowtime = 0;
@@ -411,7 +409,7 @@ namespace DSTARAP
                 {
                     System.Threading.Thread.Sleep(10);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     mainform.GetServerInquiryManagement().Delete(random1, random2);
                     return false;
@@ -430,8 +428,7 @@ namespace DSTARAP
 
             // 現在時刻を取得
             long recvstart;
-            System.DateTime dt = System.DateTime.Now;
-            recvstart = dt.Ticks;
+            recvstart = System.DateTime.Now.Ticks;
 
             // 現在時刻
             long nowtime = 0;
@@ -525,7 +522,7 @@ namespace DSTARAP
                 {
                     System.Threading.Thread.Sleep(10);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     mainform.GetServerInquiryManagement().Delete(random1, random2);
                     return false;
@@ -555,7 +552,7 @@ namespace DSTARAP
                         // after this delay; the error is always played.
                         System.Threading.Thread.Sleep(500);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
 
@@ -563,70 +560,70 @@ namespace DSTARAP
                     lock (mainform.GetConnectTransceiver().GetLockSendNotice())
                     {
                         // エラーフレーム作成(ヘッダ)
-                        frame_header[0] = (byte)0x44;
-                        frame_header[1] = (byte)0x53;
-                        frame_header[2] = (byte)0x56;
-                        frame_header[3] = (byte)0x54;
-                        frame_header[4] = (byte)0x10;
-                        frame_header[5] = (byte)0x00;
-                        frame_header[6] = (byte)0x00;
-                        frame_header[7] = (byte)0x00;
-                        frame_header[8] = (byte)0x20;
-                        frame_header[9] = (byte)0x01;
-                        frame_header[10] = (byte)0x01;
-                        frame_header[11] = (byte)0x00;
+                        frame_header[0] = 0x44;
+                        frame_header[1] = 0x53;
+                        frame_header[2] = 0x56;
+                        frame_header[3] = 0x54;
+                        frame_header[4] = 0x10;
+                        frame_header[5] = 0x00;
+                        frame_header[6] = 0x00;
+                        frame_header[7] = 0x00;
+                        frame_header[8] = 0x20;
+                        frame_header[9] = 0x01;
+                        frame_header[10] = 0x01;
+                        frame_header[11] = 0x00;
                         // The call's random pair ties the error frames to the stream the radio
                         // just sent.
-                        frame_header[12] = (byte)header.GetRandom1();
-                        frame_header[13] = (byte)header.GetRandom2();
-                        frame_header[14] = (byte)0x80;
-                        frame_header[15] = (byte)0x01;
-                        frame_header[16] = (byte)0x00;
-                        frame_header[17] = (byte)0x00;
+                        frame_header[12] = header.GetRandom1();
+                        frame_header[13] = header.GetRandom2();
+                        frame_header[14] = 0x80;
+                        frame_header[15] = 0x01;
+                        frame_header[16] = 0x00;
+                        frame_header[17] = 0x00;
                         Array.Copy(mainform.GetMyCallSign(), 0, frame_header, 18, 8);
                         Array.Copy(mainform.GetMyCallSign(), 0, frame_header, 26, 7);
-                        frame_header[33] = (byte)0x47;
+                        frame_header[33] = 0x47;
                         // The caller's callsign is the destination, so the radio shows the error
                         // as addressed to itself.
                         Array.Copy(header.GetMy1(), 0, frame_header, 34, 8);
                         Array.Copy(mainform.GetMyCallSign(), 0, frame_header, 42, 7);
-                        frame_header[49] = (byte)0x47;
-                        frame_header[50] = (byte)0x20;
-                        frame_header[51] = (byte)0x20;
-                        frame_header[52] = (byte)0x20;
-                        frame_header[53] = (byte)0x20;
+                        frame_header[49] = 0x47;
+                        frame_header[50] = 0x20;
+                        frame_header[51] = 0x20;
+                        frame_header[52] = 0x20;
+                        frame_header[53] = 0x20;
                         // The PFCS is copied from the radio's header rather than recomputed for
                         // the rewritten fields.
                         Array.Copy(header.GetPfcs(), 0, frame_header, 54, 2);
 
                         // FRAME0からFRAME7
-                        frame_data[0] = (byte)0x44;
-                        frame_data[1] = (byte)0x53;
-                        frame_data[2] = (byte)0x56;
-                        frame_data[3] = (byte)0x54;
-                        frame_data[4] = (byte)0x20;
-                        frame_data[5] = (byte)0x00;
-                        frame_data[6] = (byte)0x00;
-                        frame_data[7] = (byte)0x00;
-                        frame_data[8] = (byte)0x20;
-                        frame_data[9] = (byte)0x01;
-                        frame_data[10] = (byte)0x01;
-                        frame_data[11] = (byte)0x00;
-                        frame_data[12] = (byte)header.GetRandom1();
-                        frame_data[13] = (byte)header.GetRandom2();
-                        frame_data[14] = (byte)0x00;
-                        frame_data[15] = (byte)0x9e;
-                        frame_data[16] = (byte)0x8d;
-                        frame_data[17] = (byte)0x32;
-                        frame_data[18] = (byte)0x88;
-                        frame_data[19] = (byte)0x26;
-                        frame_data[20] = (byte)0x1a;
-                        frame_data[21] = (byte)0x3f;
-                        frame_data[22] = (byte)0x61;
-                        frame_data[23] = (byte)0xe8;
-                        frame_data[24] = (byte)0x16;
-                        frame_data[25] = (byte)0x29;
-                        frame_data[26] = (byte)0xf5;
+                        frame_data[0] = 0x44;
+                        frame_data[1] = 0x53;
+                        frame_data[2] = 0x56;
+                        frame_data[3] = 0x54;
+                        frame_data[4] = 0x20;
+                        frame_data[5] = 0x00;
+                        frame_data[6] = 0x00;
+                        frame_data[7] = 0x00;
+                        frame_data[8] = 0x20;
+                        frame_data[9] = 0x01;
+                        frame_data[10] = 0x01;
+                        frame_data[11] = 0x00;
+                        frame_data[12] = header.GetRandom1();
+                        frame_data[13] = header.GetRandom2();
+                        frame_data[14] = 0x00;
+                        frame_data[15] = 0x9e;
+                        frame_data[16] = 0x8d;
+                        frame_data[17] = 0x32;
+                        frame_data[18] = 0x88;
+                        frame_data[19] = 0x26;
+                        frame_data[20] = 0x1a;
+                        frame_data[21] = 0x3f;
+                        frame_data[22] = 0x61;
+                        frame_data[23] = 0xe8;
+                        frame_data[24] = 0x16;
+                        frame_data[25] = 0x29;
+                        frame_data[26] = 0xf5;
 
                         mainform.GetFrameFromNetworkManagement().RecvErrorMsg(frame_header);
                         for (int loop1 = 0; loop1 < 7; loop1++)
@@ -638,36 +635,36 @@ namespace DSTARAP
                         }
 
                         // FRAME7
-                        frame_data[14] = (byte)0x07;
-                        frame_data[15] = (byte)0x9e;
-                        frame_data[16] = (byte)0x8d;
-                        frame_data[17] = (byte)0x32;
-                        frame_data[18] = (byte)0x88;
-                        frame_data[19] = (byte)0x26;
-                        frame_data[20] = (byte)0x1a;
-                        frame_data[21] = (byte)0x3f;
-                        frame_data[22] = (byte)0x61;
-                        frame_data[23] = (byte)0xe8;
-                        frame_data[24] = (byte)0x55;
-                        frame_data[25] = (byte)0x55;
-                        frame_data[26] = (byte)0x55;
+                        frame_data[14] = 0x07;
+                        frame_data[15] = 0x9e;
+                        frame_data[16] = 0x8d;
+                        frame_data[17] = 0x32;
+                        frame_data[18] = 0x88;
+                        frame_data[19] = 0x26;
+                        frame_data[20] = 0x1a;
+                        frame_data[21] = 0x3f;
+                        frame_data[22] = 0x61;
+                        frame_data[23] = 0xe8;
+                        frame_data[24] = 0x55;
+                        frame_data[25] = 0x55;
+                        frame_data[26] = 0x55;
 
                         mainform.GetFrameFromNetworkManagement().RecvErrorMsg(frame_data);
 
                         // FRAME72
-                        frame_data[14] = (byte)0x48;
-                        frame_data[15] = (byte)0x55;
-                        frame_data[16] = (byte)0xc8;
-                        frame_data[17] = (byte)0x7a;
-                        frame_data[18] = (byte)0x55;
-                        frame_data[19] = (byte)0x55;
-                        frame_data[20] = (byte)0x55;
-                        frame_data[21] = (byte)0x55;
-                        frame_data[22] = (byte)0x55;
-                        frame_data[23] = (byte)0x55;
-                        frame_data[24] = (byte)0x55;
-                        frame_data[25] = (byte)0x55;
-                        frame_data[26] = (byte)0x55;
+                        frame_data[14] = 0x48;
+                        frame_data[15] = 0x55;
+                        frame_data[16] = 0xc8;
+                        frame_data[17] = 0x7a;
+                        frame_data[18] = 0x55;
+                        frame_data[19] = 0x55;
+                        frame_data[20] = 0x55;
+                        frame_data[21] = 0x55;
+                        frame_data[22] = 0x55;
+                        frame_data[23] = 0x55;
+                        frame_data[24] = 0x55;
+                        frame_data[25] = 0x55;
+                        frame_data[26] = 0x55;
 
                         mainform.GetFrameFromNetworkManagement().RecvErrorMsg(frame_data);
                     }
@@ -683,7 +680,7 @@ namespace DSTARAP
                 {
                     System.Threading.Thread.Sleep(10);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
 
                 }

@@ -441,7 +441,7 @@ namespace DSTARAP
             }
 
             i1 = 0;
-            while (i1 < cqgwdlist.Count())
+            while (i1 < cqgwdlist.Count)
             {
                 if (argheader.GetMy().SequenceEqual(cqgwdlist.ElementAt(i1).GetAreaRpt()) == true)
                 {

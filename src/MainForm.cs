@@ -781,7 +781,7 @@ namespace DSTARAP
 		{
 			string[] address;
 			string dot = ".";
-			int count = argaddress.Length - argaddress.Replace(dot.ToString(), "").Length;
+			int count = argaddress.Length - argaddress.Replace(dot, "").Length;
 			if (count != 3)
 			{
 				return false;
@@ -840,7 +840,7 @@ namespace DSTARAP
 			}
 			for (int i = callsignchararray.Length; (i < 8); i++)
 			{
-				callsignarray[i] = (byte)0x20;
+				callsignarray[i] = 0x20;
 			}
 			return callsignarray;
 		}

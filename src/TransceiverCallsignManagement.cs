@@ -60,9 +60,9 @@ namespace DSTARAP
 
         public bool Check(byte[] argcallsign)
         {
-            for (uint cnt = 0; cnt < callsignlist.Count; cnt++)
+            for (int cnt = 0; cnt < callsignlist.Count; cnt++)
             {
-                if (callsignlist[(int)cnt].GetCallSign().SequenceEqual(argcallsign))
+                if (callsignlist[cnt].GetCallSign().SequenceEqual(argcallsign))
                 {
                     return true;
                 }
@@ -74,15 +74,15 @@ namespace DSTARAP
         public void TimeOutCheck()
         {
             long nowtime = DateTime.Now.Ticks;
-            uint cnt = 0;
+            int cnt = 0;
 
             while (cnt < callsignlist.Count)
             {
                 // 60,000,000 × 10 = 600,000,000 ticks of 100 ns, so entries expire after 60
                 // seconds.
-                if (nowtime - callsignlist[(int)cnt].GetTime() >= 60000000 * 10)
+                if (nowtime - callsignlist[cnt].GetTime() >= 60000000 * 10)
                 {
-                    callsignlist.RemoveAt((int)cnt);
+                    callsignlist.RemoveAt(cnt);
                 }
                 else
                 {
