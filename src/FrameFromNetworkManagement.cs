@@ -216,7 +216,7 @@ namespace DSTARAP
                                 // it, a padding frame is sent, and the empty-run counter starts at 1.
                                 if (data[number].GetUnread() == false)
                                 {
-                                    data[number].SetEmpty(17);
+                                    data[number].SetEmpty(0x11);
                                     emptysend = 1;
                                 }
                                 else
@@ -326,7 +326,7 @@ namespace DSTARAP
                         }
 
                         data[number].SetSequence((byte)sequence);
-                        data[number].SetEmpty(34);
+                        data[number].SetEmpty(0x22);
                         data[number].SetLast(true);
                         SendToTransceiver(data[number].GetBuffer());
                         EndSendStatus();
@@ -353,7 +353,7 @@ namespace DSTARAP
 
                     if (data[number].GetUnread() == false)
                     {
-                        data[number].SetEmpty(17);
+                        data[number].SetEmpty(0x11);
                         emptysend++;
                     }
                     else
@@ -367,7 +367,7 @@ namespace DSTARAP
                     {
                         //送るデータが100回連続からだ
 
-                        data[number].SetEmpty(33);
+                        data[number].SetEmpty(0x21);
                         lastsend = true;
                     }
 
@@ -403,7 +403,7 @@ namespace DSTARAP
 
                         if (data[number].GetUnread() == false)
                         {
-                            data[number].SetEmpty(17);
+                            data[number].SetEmpty(0x11);
                             emptysend++;
                         }
                         else
@@ -415,7 +415,7 @@ namespace DSTARAP
                         {
                             //送るデータが100回連続からだ
 
-                            data[number].SetEmpty(33);
+                            data[number].SetEmpty(0x21);
                             lastsend = true;
                         }
 
@@ -456,19 +456,19 @@ namespace DSTARAP
                 {
                     //中継制御
 
-                    byte[] tmprpt = new byte[2];
-                    Array.Copy(argbuf, 12, tmprpt, 0, 2);
+                    byte[] randompair = new byte[2];
+                    Array.Copy(argbuf, 12, randompair, 0, 2);
 
                     //すでに送っているバッファか?
                     for (int i1 = 0; i1 < returnerrorlist.Count; i1++)
                     {
-                        if (tmprpt.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
+                        if (randompair.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
                         {
                             return;
                         }
                     }
 
-                    returnerrorlist.Add(tmprpt);
+                    returnerrorlist.Add(randompair);
 
                     FrameFromNetworkHeader tmpheader = new FrameFromNetworkHeader(mainform);
 
@@ -484,19 +484,19 @@ namespace DSTARAP
                 //ヘッダ受信は送信中でこれを書いている可能性は?
                 if (mainform.GetFrameFromTransceiverManagement().GetHeaderActive() == true)
                 {
-                    byte[] tmprpt = new byte[2];
-                    Array.Copy(argbuf, 12, tmprpt, 0, 2);
+                    byte[] randompair = new byte[2];
+                    Array.Copy(argbuf, 12, randompair, 0, 2);
 
                     //すでに送っているバッファか?
                     for (int i1 = 0; i1 < returnerrorlist.Count; i1++)
                     {
-                        if (tmprpt.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
+                        if (randompair.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
                         {
                             return;
                         }
                     }
 
-                    returnerrorlist.Add(tmprpt);
+                    returnerrorlist.Add(randompair);
 
                     FrameFromNetworkHeader tmpheader = new FrameFromNetworkHeader(mainform);
 
@@ -520,19 +520,19 @@ namespace DSTARAP
                             return;
                         }
 
-                        byte[] tmprpt = new byte[2];
-                        Array.Copy(argbuf, 12, tmprpt, 0, 2);
+                        byte[] randompair = new byte[2];
+                        Array.Copy(argbuf, 12, randompair, 0, 2);
 
                         //すでに送っているバッファか?
                         for (int i1 = 0; i1 < returnerrorlist.Count; i1++)
                         {
-                            if (tmprpt.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
+                            if (randompair.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
                             {
                                 return;
                             }
                         }
 
-                        returnerrorlist.Add(tmprpt);
+                        returnerrorlist.Add(randompair);
 
                         FrameFromNetworkHeader tmpheader = new FrameFromNetworkHeader(mainform);
 
@@ -562,19 +562,19 @@ namespace DSTARAP
                                     return;
                                 }
 
-                                byte[] tmprpt = new byte[2];
-                                Array.Copy(argbuf, 12, tmprpt, 0, 2);
+                                byte[] randompair = new byte[2];
+                                Array.Copy(argbuf, 12, randompair, 0, 2);
 
                                 //すでに送っているバッファか?
                                 for (int i1 = 0; i1 < returnerrorlist.Count; i1++)
                                 {
-                                    if (tmprpt.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
+                                    if (randompair.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
                                     {
                                         return;
                                     }
                                 }
 
-                                returnerrorlist.Add(tmprpt);
+                                returnerrorlist.Add(randompair);
 
                                 FrameFromNetworkHeader tmpheader = new FrameFromNetworkHeader(mainform);
 
@@ -597,19 +597,19 @@ namespace DSTARAP
                             return;
                         }
 
-                        byte[] tmprpt = new byte[2];
-                        Array.Copy(argbuf, 12, tmprpt, 0, 2);
+                        byte[] randompair = new byte[2];
+                        Array.Copy(argbuf, 12, randompair, 0, 2);
 
                         //すでに送っているバッファか?
                         for (int i1 = 0; i1 < returnerrorlist.Count; i1++)
                         {
-                            if (tmprpt.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
+                            if (randompair.SequenceEqual(returnerrorlist.ElementAt(i1)) == true)
                             {
                                 return;
                             }
                         }
 
-                        returnerrorlist.Add(tmprpt);
+                        returnerrorlist.Add(randompair);
 
                         FrameFromNetworkHeader tmpheader = new FrameFromNetworkHeader(mainform);
 
